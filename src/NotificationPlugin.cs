@@ -336,8 +336,8 @@ namespace ZenraTec
             {
                 // GameObject.Find searches the scene by name every frame until a Logo object
                 // appears; menuLoaded is never reset, so later frames skip this search.
-                GameObject src = GameObject.Find("Logo");
-                if (src != null)
+                GameObject logo = GameObject.Find("Logo");
+                if (logo != null)
                 {
                     menuLoaded = true;
                 }
