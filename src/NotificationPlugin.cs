@@ -517,12 +517,12 @@ namespace ZenraTec
             // ones, so with the default padding the text area sits 10 units in from the sides and
             // 5 from the top and bottom.
             textRect.offsetMin = new Vector2(
-                (textPadding.x) / scaleFactor,
-                (textPadding.w) / scaleFactor);
+                textPadding.x / scaleFactor,
+                textPadding.w / scaleFactor);
 
             textRect.offsetMax = new Vector2(
-                (-textPadding.z) / scaleFactor,
-                (-textPadding.y) / scaleFactor);
+                -textPadding.z / scaleFactor,
+                -textPadding.y / scaleFactor);
 
             TextMeshProUGUI text = textObject.GetComponent<TextMeshProUGUI>();
             if (fontAsset != null)
@@ -602,7 +602,7 @@ namespace ZenraTec
         {
             if (notificationCanvas != null)
             {
-                LoggingPlugin.LogDebug($"Notification canvas reused.");
+                LoggingPlugin.LogDebug("Notification canvas reused.");
                 return notificationCanvas;
             }
 
@@ -628,7 +628,7 @@ namespace ZenraTec
             // A raycaster is added, but every image and label made here has raycastTarget off, so
             // the boxes do not block input.
             canvasGameObject.AddComponent<GraphicRaycaster>();
-            LoggingPlugin.LogDebug($"Notification canvas successfully created.");
+            LoggingPlugin.LogDebug("Notification canvas successfully created.");
 
             return notificationCanvas;
         }
