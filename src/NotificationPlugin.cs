@@ -28,10 +28,10 @@ namespace ZenraTec
     public class NotificationPlugin : BaseUnityPlugin
     {
         // Constants
-        public const string Name = "Notification Plugin";              // Name
-        public const string Guid = "org.zenratec.plugins.notification"; // Guid
-        public const string Version = "1.0.2.0";                       // Version
-        public const string Author = "ZenraTec";                     // Author
+        public const string Name = "Notification Plugin";
+        public const string Guid = "org.zenratec.plugins.notification";
+        public const string Version = "1.0.2.0";
+        public const string Author = "ZenraTec";
 
         /// <summary>
         /// Chooses which side of the box sits at the requested position and where the text sits
@@ -304,7 +304,7 @@ namespace ZenraTec
                 // A null text makes Replace throw here, before anything is enqueued, so the catch
                 // returns false and no request is stored.
                 LoggingPlugin.LogDebug($"Notification Message Queue: '{text.Replace("\r\n", "\\r\\n")}' for {duration} seconds at {position} size {size}");
-                NotificationPlugin.requestedNotifications.Enqueue(new NotificationRequest(text, duration, position, size, horizontalAlign, verticalAlign, boxColor, textColor, notificationBorderWidth, notificationBorderColor));
+                requestedNotifications.Enqueue(new NotificationRequest(text, duration, position, size, horizontalAlign, verticalAlign, boxColor, textColor, notificationBorderWidth, notificationBorderColor));
                 return true;
             }
             catch
